@@ -1,6 +1,4 @@
 using AccordionControlLibrary;
-using BarcodeScanner;
-using Downloader;
 using rallalia.AppUpdater;
 using rallalia.Utils;
 using rallalia.Windows;
