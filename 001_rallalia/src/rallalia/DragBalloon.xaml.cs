@@ -64,7 +64,7 @@ namespace rallalia {
             set { SetValue(DragInteractionsProperty, value); }
         }
         public static readonly DependencyProperty DragInteractionsProperty =
-            DependencyProperty.Register("Interactions", typeof(string), typeof(DragBalloon),
+            DependencyProperty.Register("DragInteractions", typeof(string), typeof(DragBalloon),
                 new FrameworkPropertyMetadata(""));
 
         public string Comment {

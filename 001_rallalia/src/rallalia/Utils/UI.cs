@@ -74,12 +74,12 @@ namespace rallalia.Utils
             if (!string.IsNullOrEmpty(title_id))
             {
                 uSignedKey = Crypto.GetMD5Hash(title_id + Crypto.DecryptStringAES((Config.Read("key")),
-                    "<shared-secret>").Replace("-", "").ToLower() + "<shared-secret>" + App.pId);
+                    "YOUR_AES_PASSPHRASE").Replace("-", "").ToLower() + "YOUR_AES_PASSPHRASE" + App.pId);
             }
             else
             {
                 uSignedKey = Crypto.GetMD5Hash(Crypto.DecryptStringAES((Config.Read("key")),
-                   "<shared-secret>").Replace("-", "").ToLower() + "<shared-secret>" + App.pId);
+                   "YOUR_AES_PASSPHRASE").Replace("-", "").ToLower() + "YOUR_AES_PASSPHRASE" + App.pId);
             }      
             
                      
