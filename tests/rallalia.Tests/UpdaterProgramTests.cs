@@ -19,7 +19,7 @@ namespace rallalia.Tests
         [Fact]
         public void UpdaterExeSwapsTheFilesInAndCarriesTheInstalledConfigOver()
         {
-            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string root = InTempFolder.NewFolder();
             string app = Path.Combine(root, "app");
             string update = Path.Combine(app, "Update");
             Directory.CreateDirectory(update);
