@@ -11,7 +11,8 @@ public class BarcodeScanner:IDisposable
 
     public void BarcodeScannedFire( ArrayList barcodeArr)
     {
-        BarcodeScanned(new object(), new barcodeScannedArgs(barcodeArr));
+        if (BarcodeScanned != null)
+            BarcodeScanned(new object(), new barcodeScannedArgs(barcodeArr));
         
     }
 

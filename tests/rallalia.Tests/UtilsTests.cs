@@ -41,6 +41,8 @@ namespace rallalia.Tests
             Assert.True(config.KeyExists("barcode_scan_char_time"));
             Assert.False(config.KeyExists("missing"));
             Assert.Throws<ArgumentNullException>(() => config.UpdateKey("missing", "1"));
+            config.UpdateKey("barcode_scan_char_time", "80");
+            Assert.Contains("value=\"80\"", File.ReadAllText(Path.Combine(folder, "rallalia.exe.config")));
             Directory.Delete(folder, true);
         }
 
@@ -55,6 +57,7 @@ namespace rallalia.Tests
         public void BarcodeScannedFireJoinsTheDigits()
         {
             var scanner = new BarcodeScanner();
+            scanner.BarcodeScannedFire(new ArrayList { "5" });
             string barcode = null;
             scanner.BarcodeScanned += (sender, e) => barcode = e.barcode;
             scanner.BarcodeScannedFire(new ArrayList { "5", "2", "0", "1" });

@@ -38,10 +38,10 @@ namespace rallalia.Utils
                 if (subNode.Attributes["key"].Value == strKey)
                 {
                     subNode.Attributes["value"].Value = newValue;
-                    ConfigurationManager.AppSettings.Set(strKey, newValue);
                 }
             }
             xmlDoc.Save(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            ConfigurationManager.RefreshSection("appSettings");
         }
 
         public static bool KeyExists(string strKey)
