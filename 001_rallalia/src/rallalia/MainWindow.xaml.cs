@@ -307,7 +307,7 @@ namespace rallalia
                     BackgroundWorker bgFetchWorker = new BackgroundWorker();
                     bgFetchWorker.DoWork += new DoWorkEventHandler(BarcodeFetchData);
                     bgFetchWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BarcodeFetchDataCompleted);
-                    bgFetchWorker.RunWorkerAsync(curBarcode);
+                    this.Dispatcher.Invoke(new MethodInvoker(() => bgFetchWorker.RunWorkerAsync(curBarcode)), null);
                 }
                 else
                 {
@@ -329,14 +329,16 @@ namespace rallalia
         {
             Trace.WriteLine(String.Format("Fetch Data: {0}", e.Argument), "Trace");
 
-            xdoc = new XmlDocument();
+            XmlDocument xdoc = new XmlDocument();
             xdoc.XmlResolver = null;
+            e.Result = Tuple.Create((string)e.Argument, xdoc);
             try
             {               
                 HttpWebRequest _request = (HttpWebRequest)WebRequest.Create(Config.Read("site") + Config.Read("fpath") + string.Format("app.php?action=getres&b={0}&key={1}&product_id={2}", e.Argument, Crypto.GetMD5Hash((Crypto.DecryptStringAES(Config.Read("key"), "YOUR_AES_PASSPHRASE").Replace("-", "").ToLower() + "YOUR_AES_PASSPHRASE" + App.pId)), App.pId));
                 _request.Headers.Add(HttpRequestHeader.AcceptEncoding, "gzip, deflate");
                 _request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-                xdoc.Load(_request.GetResponse().GetResponseStream());
+                using (WebResponse response = _request.GetResponse())
+                    xdoc.Load(response.GetResponseStream());
             }
             catch (System.Net.WebException exception)
             {
@@ -357,8 +359,11 @@ namespace rallalia
 
         public void BarcodeFetchDataCompleted(object o, RunWorkerCompletedEventArgs e)
         {
+            XmlDocument xdoc = null;
             try
             {
+                string curBarcode = ((Tuple<string, XmlDocument>)e.Result).Item1;
+                xdoc = ((Tuple<string, XmlDocument>)e.Result).Item2;
                 //Good Data
                 if (xdoc.DocumentElement.Attributes["code"].Value.ToString() == "1")
                 {
@@ -699,8 +704,8 @@ namespace rallalia
             if ((barcodeArr.Count) >= 8)
             {
                App.bs.BarcodeScannedFire(barcodeArr);
-               barcodeArr.Clear();
             }
+            barcodeArr.Clear();
         }
 
         /// <summary>

@@ -253,15 +253,21 @@ namespace rallalia.AppUpdater
 				_downloader.DownloadCompleted += new EventHandler<FileDownloadCompletedEventArgs>(Update_DownloadCompleted);
 				_downloader.DownloadAsync(new Uri(DownloadLocation), AppDomain.CurrentDomain.BaseDirectory);
 			}
-			catch (WebException)
+			catch (WebException wex)
 			{
+				_LastException = wex;
+				_status = new UpdateStatus() { Success = false, IsUpdating = false, Message = wex.Message };
 				return;
 			}
 		}
 		private void Update_DownloadCompleted(object sender, FileDownloadCompletedEventArgs e)
 		{
 			if (e.Canceled || e.Error != null)
+			{
+				_LastException = e.Error;
+				_status = new UpdateStatus() { Success = false, IsUpdating = false, Message = e.Canceled ? "canceled" : e.Error.Message };
 				return;
+			}
 			if (UnZipUpdate(e.Result))
 			{
 				if (VerifyAssembly(UpdatedExe))
@@ -387,9 +393,9 @@ namespace rallalia.AppUpdater
 			MarkNoCache(req);
 			try
 			{
-				WebResponse response = req.GetResponse();
-				StreamReader sr = new StreamReader(response.GetResponseStream());
-				body = sr.ReadToEnd().Trim();
+				using (WebResponse response = req.GetResponse())
+				using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+					body = sr.ReadToEnd().Trim();
 			}
 			catch (WebException wex)
 			{

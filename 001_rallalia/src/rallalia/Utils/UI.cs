@@ -16,8 +16,8 @@ namespace rallalia.Utils
         // Set Autostart Registry
         public static void SetAutoStartRegistry(string appName, string appPath)
         {
-            RegistryKey rkApp = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-            rkApp.SetValue(appName, appPath);
+            using (RegistryKey rkApp = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
+                rkApp.SetValue(appName, appPath);
         }
 
         // Check if autostart is sets
@@ -26,8 +26,9 @@ namespace rallalia.Utils
             bool returnBool = false;
             try
             {
-                RegistryKey rkApp = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                object res = rkApp.GetValue(appName, "");
+                object res;
+                using (RegistryKey rkApp = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
+                    res = rkApp.GetValue(appName, "");
                 if (!string.IsNullOrEmpty(res.ToString()))
                 {
                     returnBool = true;
@@ -43,8 +44,8 @@ namespace rallalia.Utils
         // Removed Autostart Registry if registry exists
         public static void RemoveAutoStartRegistry(string appName)
         {
-            RegistryKey rkApp = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-            rkApp.DeleteValue(appName, false);
+            using (RegistryKey rkApp = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
+                rkApp.DeleteValue(appName, false);
         }
 
 
@@ -89,7 +90,7 @@ namespace rallalia.Utils
             string url= link + symb + param;             
 
             //Open new window if link shows subcription      
-            if ((App.mw as MainWindow).IsMasterLicense || title_id==null)
+            if ((App.mw as MainWindow).IsMasterLicense || string.IsNullOrEmpty(title_id))
                 Process.Start(addAbsolute ? site + url:url);   
             else
                 new SectionViewWindow(App.mw,  addAbsolute ? site + url:url).Show();           
