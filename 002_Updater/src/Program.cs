@@ -32,8 +32,8 @@ namespace Updater
 					configDocSaved_F = new XmlDocument();
 					configDocSaved_F.Load(AppDomain.CurrentDomain.BaseDirectory + @"rallalia.exe.config");
 
-					XmlNodeList childNodes_F = configDoc_F.SelectSingleNode("/configuration/appSettings").ChildNodes;
-					XmlNodeList childNodesSaved_F = configDocSaved_F.SelectSingleNode("/configuration/appSettings").ChildNodes;
+					XmlNodeList childNodes_F = configDoc_F.SelectNodes("/configuration/appSettings/add");
+					XmlNodeList childNodesSaved_F = configDocSaved_F.SelectNodes("/configuration/appSettings/add");
 
 					// Carries each installed value onto the new file's matching key. Keys only in
 					// the installed file are dropped, and new keys keep their packaged values.
@@ -106,12 +106,14 @@ namespace Updater
 				{
 					e = ie;
 					// Waits 120*(n*n+n) ms after failed attempt n: 240, 720, 1440, 2400, 3600,
-					// 5040, 6720 ms. After the seventh failure the file is skipped without
-					// reporting.
+					// 5040, 6720 ms. After the seventh failure the file is skipped and the
+					// failure printed.
 					Thread.Sleep(120 * (count * count + count));
 				}
 
 			} while (e != null && count < 7);
+			if (e != null)
+				Console.WriteLine("Exception: " + e);
 		}
 
 		public static void RemoveFile(string path)
@@ -137,6 +139,8 @@ namespace Updater
 				}
 
 			} while (e != null && count < 7);
+			if (e != null)
+				Console.WriteLine("Exception: " + e);
 		}
 	}
 }

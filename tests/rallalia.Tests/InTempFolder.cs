@@ -23,7 +23,7 @@ namespace rallalia.Tests
             foreach (string name in new[] { "rallalia.exe", "rallalia.Tests.dll", "DotNetZip.dll", "Campari.Software.Networking.dll" })
                 File.Copy(Path.Combine(bin, name), Path.Combine(folder, name));
             string config = Path.Combine(folder, "rallalia.exe.config");
-            File.WriteAllText(config, "<configuration><appSettings><add key=\"barcode_scan_char_time\" value=\"50\" /></appSettings></configuration>");
+            File.WriteAllText(config, "<configuration><appSettings><!-- settings --><add key=\"barcode_scan_char_time\" value=\"50\" /></appSettings></configuration>");
 
             AppDomain domain = AppDomain.CreateDomain(folder, null,
                 new AppDomainSetup { ApplicationBase = folder + Path.DirectorySeparatorChar, ConfigurationFile = config });

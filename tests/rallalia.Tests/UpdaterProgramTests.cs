@@ -11,7 +11,7 @@ namespace rallalia.Tests
     {
         static string Config(string key, string otherKey, string otherValue)
         {
-            return "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings>" +
+            return "<?xml version=\"1.0\" encoding=\"utf-8\"?><configuration><appSettings><!-- settings -->" +
                 "<add key=\"key\" value=\"" + key + "\" /><add key=\"" + otherKey + "\" value=\"" + otherValue + "\" />" +
                 "</appSettings></configuration>";
         }
@@ -34,12 +34,23 @@ namespace rallalia.Tests
             Process.Start("chmod", "+x \"" + Path.Combine(update, "rallalia.exe") + "\"").WaitForExit();
             File.WriteAllText(Path.Combine(update, "rallalia.exe.config"), Config("", "new_key", "packaged"));
             File.WriteAllText(Path.Combine(update, "new.txt"), "new");
+            // An installed file that can't be removed, so the new one can't be copied over it either.
+            File.WriteAllText(Path.Combine(app, "locked.txt"), "old");
+            File.WriteAllText(Path.Combine(update, "locked.txt"), "new");
+            Process.Start("chattr", "+i \"" + Path.Combine(app, "locked.txt") + "\"").WaitForExit();
 
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(update, "Updater.exe") + "\"") { UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(update, "Updater.exe") + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             start.EnvironmentVariables["LD_LIBRARY_PATH"] = bin;
+            string output;
             using (Process p = Process.Start(start))
+            {
+                output = p.StandardOutput.ReadToEnd();
                 Assert.True(p.WaitForExit(60000));
+            }
+            Process.Start("chattr", "-i \"" + Path.Combine(app, "locked.txt") + "\"").WaitForExit();
+            Assert.Contains("Exception: System.UnauthorizedAccessException: Access to the path '" + Path.Combine(app, "locked.txt"), output);
+            Assert.Contains("Exception: System.IO.IOException", output);
 
             for (int i = 0; i < 100 && !File.Exists(Path.Combine(app, "started.txt")); i++)
                 Thread.Sleep(100);

@@ -33,7 +33,7 @@ namespace rallalia.Utils
                     "<" + strKey + "> does not exist in the configuration. Update failed.");
             }
             var xmlNode = xmlDoc.SelectSingleNode("configuration/appSettings");
-            foreach (XmlNode subNode in xmlNode)
+            foreach (XmlNode subNode in xmlNode.SelectNodes("add"))
             {
                 if (subNode.Attributes["key"].Value == strKey)
                 {
@@ -50,7 +50,7 @@ namespace rallalia.Utils
             xmlDoc.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
 
             var xmlNode = xmlDoc.SelectSingleNode("configuration/appSettings");
-            foreach (XmlNode subNode in xmlNode)
+            foreach (XmlNode subNode in xmlNode.SelectNodes("add"))
             {
                 if (subNode.Attributes["key"].Value == strKey)
                 {
