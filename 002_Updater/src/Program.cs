@@ -41,7 +41,7 @@ namespace Updater
 					{
 						foreach (XmlNode copyNode in childNodesSaved_F)
 						{
-							if (copyNode.Attributes["key"].Value.ToString() == node.Attributes["key"].Value.ToString())
+							if (copyNode.Attributes["key"].Value == node.Attributes["key"].Value)
 							{
 								copyNode.Attributes["value"].Value = node.Attributes["value"].Value;
 							}

@@ -185,8 +185,7 @@ namespace rallalia {
             object[] attributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(T), false);
             // Only the first attribute of type T is read, and inherited attributes are ignored.
             if (attributes.Length > 0) {
-                T attribut = (T)attributes[0];
-                PropertyInfo propInfo = attribut.GetType().GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public);
+                PropertyInfo propInfo = attributes[0].GetType().GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public);
                 if (propInfo != null) {
                     value = propInfo.GetValue(attributes[0], null) as string;
                 }

@@ -365,11 +365,11 @@ namespace rallalia
                 string curBarcode = ((Tuple<string, XmlDocument>)e.Result).Item1;
                 xdoc = ((Tuple<string, XmlDocument>)e.Result).Item2;
                 //Good Data
-                if (xdoc.DocumentElement.Attributes["code"].Value.ToString() == "1")
+                if (xdoc.DocumentElement.Attributes["code"].Value == "1")
                 {
                     dsData.Tables["drugs"].Rows.Add(new object[] {
                             null,                                                                                               
-                            xdoc.SelectSingleNode("/res/search").Attributes["dragname"].Value.ToString(),
+                            xdoc.SelectSingleNode("/res/search").Attributes["dragname"].Value,
                             curBarcode
                         });
                     //Get Added Row
@@ -392,7 +392,7 @@ namespace rallalia
                     }
 
                     //Add Interactions
-                    if (xdoc.SelectSingleNode("/res/search").Attributes["type"].Value.ToString() == "interaction")
+                    if (xdoc.SelectSingleNode("/res/search").Attributes["type"].Value == "interaction")
                     {
                         xmlResults = xdoc.SelectSingleNode("/res/interactions").ChildNodes;
 
@@ -496,7 +496,7 @@ namespace rallalia
             {
                 if (e.DragID == (int)rd[0]["id"])
                 {
-                    curExpand = e as Expander;
+                    curExpand = e;
                 }
             }
 

@@ -46,8 +46,7 @@ namespace rallalia.AppUpdater
 		{
 			get
 			{
-				string loc = _MyAssembly.Location;
-				return loc;
+				return _MyAssembly.Location;
 			}
 		}
 
@@ -170,7 +169,7 @@ namespace rallalia.AppUpdater
 			finally
 			{
 				if (worker != null)
-					((IDisposable)worker).Dispose();
+					worker.Dispose();
 			}
 		}
 
@@ -212,8 +211,7 @@ namespace rallalia.AppUpdater
 			{
 				if (!wantUpdate.HasValue)
 				{
-					string current = AppCurrentVersion;
-					var currentVersion = current.Split(".".ToCharArray()).ToList().ConvertAll(s => Convert.ToInt32(s));
+					var currentVersion = AppCurrentVersion.Split(".".ToCharArray()).ToList().ConvertAll(s => Convert.ToInt32(s));
 					GetUpdateInfo();
 					var available = AppLatestVersion.Split(".".ToCharArray()).ToList().ConvertAll(s => Convert.ToInt32(s));
 					var yesUpdate = false;
@@ -349,7 +347,7 @@ namespace rallalia.AppUpdater
 			finally
 			{
 				if (worker != null)
-					((IDisposable)worker).Dispose();
+					worker.Dispose();
 			}
 		}
 

@@ -4,8 +4,6 @@ using System.Text;
 using System.Security.Cryptography;
 using System.IO;
 
-using System.Text;
-
 namespace rallalia.Utils
 {
     public class Crypto
