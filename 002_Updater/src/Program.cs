@@ -53,8 +53,7 @@ namespace Updater
 				string[] rallaLiaFilesPath = Directory.GetFiles(rallaLiaPath);
 				for (int i = 0; i < rallaLiaFilesPath.Length; i++)
 				{
-					string sourcePath = rallaLiaFilesPath[i];
-					RemoveFile(sourcePath);
+					RemoveFile(rallaLiaFilesPath[i]);
 				}
 				Console.WriteLine("Removes End!");
 
@@ -64,7 +63,7 @@ namespace Updater
 				{
 					string sourcePath = updaterFilesPath[i];
 					string fileName = Path.GetFileName(sourcePath);
-					copyFile(sourcePath, Directory.GetParent(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName + @"\" + fileName, false);
+					copyFile(sourcePath, rallaLiaPath + @"\" + fileName, false);
 				}
 
 				Console.WriteLine("Copies End!");
@@ -86,7 +85,7 @@ namespace Updater
 			Process.Start(rallaLiaPath + @"\rallalia.exe");
 		}
 
-		public static void copyFile(string spath, string dpath, bool o)
+		public static void copyFile(string spath, string dpath, bool overwrite)
 		{
 			Exception e = null;
 			int count = 0;
@@ -98,7 +97,7 @@ namespace Updater
 					e = null;
 					if (File.Exists(spath))
 					{
-						File.Copy(spath, dpath, o);
+						File.Copy(spath, dpath, overwrite);
 						Console.WriteLine(string.Format("Copy Update File {0}", dpath));
 					}
 				}
