@@ -532,10 +532,10 @@ namespace rallalia
                     b.Text = "Βρέθηκαν αποτελέσματα για το: ";
                     b.DragName = curDataRow["name"].ToString();
                     b.Comment = "Πατήστε εδώ για περισσότερες πληροφορίες.";
-                    int Height = 160;
+                    int balloonHeight = 160;
                     if (curDataRowResult.Count() == 0)
                     {
-                        b.Height = Height;
+                        b.Height = balloonHeight;
                         b.ImageSource = "/Images/Info1.png";
                         b.CriticalInteractions.Visibility = System.Windows.Visibility.Hidden;
                         b.Interactions.Visibility = System.Windows.Visibility.Hidden;
@@ -552,10 +552,10 @@ namespace rallalia
                             if (i > 1)
                                 break;
                             interactTmpVal += (r)["name"].ToString() + Environment.NewLine;
-                            Height += 28;
+                            balloonHeight += 28;
                             i++;
                         }
-                        b.Height = Height;
+                        b.Height = balloonHeight;
                         b.DragInteractions = interactTmpVal;
                     }
 

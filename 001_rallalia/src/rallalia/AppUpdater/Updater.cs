@@ -25,7 +25,7 @@ namespace rallalia.AppUpdater
 		private bool cancelAction = false;
 
 		private string _manifestUrl;
-		private Assembly _a;
+		private Assembly _assembly;
 		private string _publicKeyXml;
 		private UpdateStatus _status;
 
@@ -35,11 +35,11 @@ namespace rallalia.AppUpdater
 		{
 			get
 			{
-				if(_a == null) 
+				if(_assembly == null) 
 				{
-					_a = Assembly.GetExecutingAssembly();
+					_assembly = Assembly.GetExecutingAssembly();
 				}
-				return _a;
+				return _assembly;
 			}
 		}
 		private string _CurrentExeName
